@@ -140,9 +140,7 @@ public class CompassWindow : UIWindowBase
         float down = cur - 50;
         down = (down < 0) ? 360 + down : down;
 
-        // When the range wraps past 360 (up smaller than down), Random.Range still returns a value
-        // between the two ends, not only one in the wrapped arc.
-        radians = UnityEngine.Random.Range(down, up);
+        radians = UnityEngine.Random.Range(down, (up < down) ? up + 360 : up) % 360;
 
        
 
@@ -373,6 +371,7 @@ public class CompassWindow : UIWindowBase
             AdvConfigEx config = ResourceModule.engine.Config as AdvConfigEx;
             if (config.IsVibrate)
             {
+                Handheld.Vibrate();
             }
         }
         lightObj.gameObject.SetActive(true);

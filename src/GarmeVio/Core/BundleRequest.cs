@@ -65,7 +65,7 @@ namespace GarmeVio.Core
             IResourceModule resourceManager = App.Instance.Get<IResourceModule>();
             // Dependencies come from the shared manifest, so the manifest must already be loaded
             // before any bundle request.
-            string[] dependenciesArray = ResourceModule.Manifest.GetAllDependencies(assetName);
+            string[] dependenciesArray = GetDependencies(assetName);
             this.assetName = assetName;
             dependencyNames = dependenciesArray;
             completeCallback = callback;
@@ -87,10 +87,7 @@ namespace GarmeVio.Core
             else
             {
                 loader = new WWWLoader();
-                string downURL = resourceManager.GetResourceRootPath(option);
-                downURL = FilePathUtil.Combine(downURL, ResourceModule.AssetBundlePath, this.assetName);
-                downURL = FilePathUtil.AddFileProtocol(downURL);
-                downURL = FilePathUtil.Format(downURL);
+                string downURL = GetDownloadUrl(resourceManager, this.assetName, option);
                 loader.Init(downURL, RequestCompleteCallback, ErrorCallback);
                 loader.assetCompleteCallback += LoadAssetCompleteCallback;
                 // The loader is registered before it starts loading, so later requests for the
@@ -113,10 +110,7 @@ namespace GarmeVio.Core
                     }
                     else
                     {
-                        string dependenciesUrl = resourceManager.GetResourceRootPath(option);
-                        dependenciesUrl = FilePathUtil.Combine(dependenciesUrl, ResourceModule.AssetBundlePath, dependenciesArray[i]);
-                        dependenciesUrl = FilePathUtil.AddFileProtocol(dependenciesUrl);
-                        dependenciesUrl = FilePathUtil.Format(dependenciesUrl);
+                        string dependenciesUrl = GetDownloadUrl(resourceManager, dependenciesArray[i], option);
 
                         dependencyRequest = new WWWLoader();
                         dependencyRequest.Init(dependenciesUrl, DependonciesCompleteCallback, ErrorCallback);
@@ -143,6 +137,20 @@ namespace GarmeVio.Core
                     loader.Load();
                 }
             }
+        }
+
+        protected virtual string[] GetDependencies(string assetName)
+        {
+            return ResourceModule.Manifest.GetAllDependencies(assetName);
+        }
+
+        protected virtual string GetDownloadUrl(IResourceModule resourceManager, string assetName, RequestOption option)
+        {
+            string downURL = resourceManager.GetResourceRootPath(option);
+            downURL = FilePathUtil.Combine(downURL, ResourceModule.AssetBundlePath, assetName);
+            downURL = FilePathUtil.AddFileProtocol(downURL);
+            downURL = FilePathUtil.Format(downURL);
+            return downURL;
         }
 
         public void LoadAsset(LoadAssetCompleteCallback loadAssetCompleteCallback)

@@ -56,14 +56,20 @@ namespace GarmeVio.Core
             else
             {
                 loader = new WWWLoader();
-                string downURL = resourceManager.GetResourceRootPath(option);
-                downURL = FilePathUtil.Combine(downURL, ResourceModule.AssetBundlePath, this.assetName);
-                downURL = FilePathUtil.AddFileProtocol(downURL);
-                downURL = FilePathUtil.Format(downURL);
+                string downURL = GetDownloadUrl(resourceManager, this.assetName, option);
                 loader.Init(downURL, RequestCompleteCallback, ErrorCallback);
                 loader.Load();
                 resourceManager.AllLoader.Add(this.assetName + option.ToString(), loader);
             }
+        }
+
+        protected virtual string GetDownloadUrl(IResourceModule resourceManager, string assetName, RequestOption option)
+        {
+            string downURL = resourceManager.GetResourceRootPath(option);
+            downURL = FilePathUtil.Combine(downURL, ResourceModule.AssetBundlePath, assetName);
+            downURL = FilePathUtil.AddFileProtocol(downURL);
+            downURL = FilePathUtil.Format(downURL);
+            return downURL;
         }
 
         /// <summary>
