@@ -6,9 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CALTADEX;
-using CALTADEX.GarmeVioExt;
 using CyriZa.GarmeVioExt;
-using DG.Tweening;
 using GarmeVio.Core;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -17,27 +15,13 @@ using Utage;
 
 static class Program
 {
-    static App app;
-    static AdvEngine engine;
-    static AdvEngineStarterEx starter;
-    static AdvChatMessageWindow chatWindow, callWindow;
-    static AdvSelectionManagerEx selections;
-    static CanvasGroup lucky, trust;
-    static Text luckyText, mirrorSource, mirrorTarget;
-    static Slider trustSlider;
-    static UguiView gauges;
-    static GameObject compass;
-    static CompassBar bar;
-    static Transform waypointIcon;
-    static SearchView searchRow;
-    static SetColor setColor;
-    static TapTap tapTap = new TapTap();
+    static Scene scene;
     static List<string> parameters = new List<string>();
 
     static void Main(string[] args)
     {
         TextReader input = args.Length == 0 || args[0] == "-" ? Console.In : File.OpenText(args[0]);
-        BuildScene();
+        scene = new Scene();
         string line;
         while ((line = input.ReadLine()) != null)
         {
@@ -56,125 +40,6 @@ static class Program
                 Console.WriteLine("error: " + e.Message);
             }
         }
-    }
-
-    static T Add<T>(string name, Transform parent) where T : Component
-    {
-        GameObject obj = new GameObject(name, typeof(RectTransform));
-        obj.transform.SetParent(parent, false);
-        return obj.AddComponent<T>();
-    }
-
-    static void BuildScene()
-    {
-        GameObject appObject = new GameObject("App");
-        appObject.SetActive(false);
-        app = appObject.AddComponent<App>();
-
-        // The Utage engine with this game's components; inactive until its parts are set.
-        GameObject engineObject = new GameObject("AdvEngine");
-        engineObject.SetActive(false);
-        engine = engineObject.AddComponent<AdvEngine>();
-        starter = engineObject.AddComponent<AdvEngineStarterEx>();
-        starter.RootResourceDir = "Norvatec";
-        engineObject.AddComponent<AdvConfigEx>();
-        selections = engineObject.AddComponent<AdvSelectionManagerEx>();
-        ChatDataManager chat = engineObject.AddComponent<ChatDataManager>();
-        CallDataManager call = engineObject.AddComponent<CallDataManager>();
-        SpriteEffectDataManager effects = engineObject.AddComponent<SpriteEffectDataManager>();
-        chat.engine = call.engine = effects.engine = engine;
-        chat.chatMessageWindow = chatWindow = Add<AdvChatMessageWindow>("ChatMessageWindow", engine.transform);
-        callWindow = call.callMessageWindow = Add<AdvCallMessageWindow>("CallMessageWindow", engine.transform);
-        engine.Page.onChangeText.AddListener(chat.OnChangeText);
-        engine.Page.onChangeText.AddListener(call.OnChangeText);
-        engine.onPostLoad.AddListener(effects.StartEffect);
-        engine.GraphicManager.CreateLayer("Layer");
-        Add<Camera>("Camera", Add<CameraRoot>("UICamera", engine.transform).transform);
-        engineObject.SetActive(true);
-
-        // The object SendMessage commands go to, with the gauges' view.
-        GameObject messages = new GameObject("Messages");
-        messages.SetActive(false);
-        engine.SendMessageTarget = messages;
-        messages.AddComponent<CommandSendMessage>().engine = engine;
-        CommandSendUIMessage ui = messages.AddComponent<CommandSendUIMessage>();
-        gauges = Add<UguiView>("Gauges", null);
-        lucky = Add<CanvasGroup>("Lucky", gauges.transform);
-        luckyText = Add<Text>("LuckyText", lucky.transform);
-        trust = Add<CanvasGroup>("Trust", gauges.transform);
-        trustSlider = Add<Slider>("TrustSlider", trust.transform);
-        lucky.gameObject.SetActive(false);
-        trust.gameObject.SetActive(false);
-        ui.engine = engine;
-        ui.uguiView = gauges;
-        ui.lucky = lucky;
-        ui.trust = trust;
-        ui.luckyText = luckyText;
-        ui.trustSlider = trustSlider;
-        messages.SetActive(true);
-
-        BuildCompassWindow();
-        BuildCompassBar();
-
-        searchRow = Add<SearchView>("SearchRow", null);
-        ((RectTransform)searchRow.transform).sizeDelta = new Vector2(200, 0);
-        searchRow.title = Add<UguiNovelText>("Title", searchRow.transform);
-        searchRow.preview = Add<UguiNovelText>("Preview", searchRow.transform);
-
-        setColor = Add<Image>("Image", null).gameObject.AddComponent<SetColor>();
-        mirrorTarget = Add<Text>("UnifiedText", null);
-        mirrorSource = Add<Text>("SourceText", null);
-        mirrorSource.gameObject.AddComponent<SetUnifiedText>().unifiedText = mirrorTarget;
-    }
-
-    static void BuildCompassWindow()
-    {
-        compass = new GameObject("CompassWindow", typeof(RectTransform));
-        compass.SetActive(false);
-        Transform root = compass.transform;
-        ToggleGroup group = Add<ToggleGroup>("Compass", root);
-        Add<Toggle>("GyroToggle", group.transform).group = group;
-        Add<Toggle>("BtnToggle", group.transform).group = group;
-        Add<Image>("Pointer", root);
-        GameObject panel = Add<RectTransform>("Panel", root).gameObject;
-        Add<CanvasGroup>("Hint", root);
-        Add<ButtonEventHandler>("Left", root);
-        Add<ButtonEventHandler>("Right", root);
-        for (int i = 1; i <= 3; i++)
-        {
-            Button button = Add<Button>("SpiritBtn" + i, panel.transform);
-            button.gameObject.AddComponent<Image>();
-            button.gameObject.AddComponent<TiltDown>();
-            Transform charm = button.transform;
-            // The charm grows in when its animation plays.
-            button.gameObject.AddComponent<DOTweenAnimation>().tween = DOTween.To(x => charm.localScale = Vector3.one * x, 0, 1, 0.5f).Pause();
-        }
-        panel.transform.Find("SpiritBtn3").gameObject.AddComponent<DestroyedFX>();
-        CanvasGroup light = Add<CanvasGroup>("Light", root);
-        light.gameObject.AddComponent<DOTweenAnimation>().tween = light.DOFade(0, 1).SetLoops(-1, LoopType.Yoyo).Pause();
-        Add<Button>("Tip", root);
-        compass.AddComponent<CompassWindow>();
-    }
-
-    static void BuildCompassBar()
-    {
-        RectTransform barRect = new GameObject("CompassBar", typeof(RectTransform)).transform as RectTransform;
-        barRect.sizeDelta = new Vector2(215, 30);
-        barRect.gameObject.SetActive(false);
-        bar = barRect.gameObject.AddComponent<CompassBar>();
-        bar.player = new GameObject("Player").transform;
-        Transform[] poles = new Transform[8];
-        string[] names = { "N", "S", "E", "W", "NE", "NW", "SE", "SW" };
-        for (int i = 0; i < 8; i++)
-        {
-            poles[i] = Add<CanvasGroup>(names[i], barRect).transform;
-        }
-        bar.north = poles[0]; bar.south = poles[1]; bar.east = poles[2]; bar.west = poles[3];
-        bar.northEast = poles[4]; bar.northWest = poles[5]; bar.southEast = poles[6]; bar.southWest = poles[7];
-        bar.container = Add<RectTransform>("Container", barRect);
-        waypointIcon = Add<CanvasGroup>("WaypointIcon", null).transform;
-        waypointIcon.gameObject.AddComponent<Text>().text = "*";
-        barRect.gameObject.SetActive(true);
     }
 
     static string[] Words(string line, int count)
@@ -203,71 +68,71 @@ static class Program
             case "param":
                 w = Words(rest, 3);
                 object value = w[1] == "int" ? int.Parse(w[2]) : w[1] == "float" ? float.Parse(w[2]) : w[1] == "bool" ? bool.Parse(w[2]) : (object)w[2];
-                engine.Param.SetParameter(w[0], value);
+                scene.Engine.Param.SetParameter(w[0], value);
                 parameters.Remove(w[0]);
                 parameters.Add(w[0]);
                 break;
             case "window":
-                engine.MessageWindowManager.ChangeCurrentWindow(rest);
+                scene.Engine.MessageWindowManager.ChangeCurrentWindow(rest);
                 break;
             case "text":
                 w = Words(rest, 2);
-                engine.Page.SetText(w[0], w[1]);
-                PrintRows(chatWindow);
-                PrintRows(callWindow);
+                scene.Engine.Page.SetText(w[0], w[1]);
+                PrintRows(scene.ChatWindow);
+                PrintRows(scene.CallWindow);
                 break;
             case "send":
                 w = Words(rest, 3);
                 AdvCommandSendMessage command = new AdvCommandSendMessage(new StringGridRow(null, 0, new[] { "SendMessage", w[0], w.ElementAtOrDefault(1) ?? "", w.ElementAtOrDefault(2) ?? "" }));
-                command.DoCommand(engine);
+                command.DoCommand(scene.Engine);
                 Console.WriteLine("IsWait " + command.IsWait);
-                Console.WriteLine(string.Join(", ", parameters.Select(p => p + "=" + engine.Param.GetParameter(p))));
+                Console.WriteLine(string.Join(", ", parameters.Select(p => p + "=" + scene.Engine.Param.GetParameter(p))));
                 PrintGauges();
                 break;
             case "open":
-                gauges.Open();
+                scene.Gauges.Open();
                 PrintGauges();
                 break;
             case "sprite":
-                engine.GraphicManager.ShowSprite("Layer", rest);
+                scene.Engine.GraphicManager.ShowSprite("Layer", rest);
                 break;
             case "animation":
                 w = Words(rest, 2);
-                engine.DataManager.SettingDataManager.AnimationSetting.Add(w[0], float.Parse(w[1]));
+                scene.Engine.DataManager.SettingDataManager.AnimationSetting.Add(w[0], float.Parse(w[1]));
                 break;
             case "effect":
                 w = Words(rest, 4);
-                new AdvCommandSpriteEffectBase(new StringGridRow(null, 0, new[] { "SpriteEffect", w[0], w[1], w.ElementAtOrDefault(2) ?? "", w.ElementAtOrDefault(3) ?? "" })).DoCommand(engine);
+                new AdvCommandSpriteEffectBase(new StringGridRow(null, 0, new[] { "SpriteEffect", w[0], w[1], w.ElementAtOrDefault(2) ?? "", w.ElementAtOrDefault(3) ?? "" })).DoCommand(scene.Engine);
                 PrintComponents(w[0]);
                 break;
             case "save":
                 using (BinaryWriter writer = new BinaryWriter(File.Create(rest)))
                 {
-                    engine.WriteSaveData(writer);
+                    scene.Engine.WriteSaveData(writer);
                 }
                 break;
             case "load":
                 using (BinaryReader reader = new BinaryReader(File.OpenRead(rest)))
                 {
-                    engine.ReadSaveData(reader);
+                    scene.Engine.ReadSaveData(reader);
                 }
-                Console.WriteLine("chat log " + string.Join(" / ", engine.GetComponent<ChatDataManager>().ChatList.Select(c => c.MainCharacterNameText + ": " + c.Text)));
-                Console.WriteLine("call log " + string.Join(" / ", engine.GetComponent<CallDataManager>().CallList.Select(c => c.MainCharacterNameText + ": " + c.Text)));
-                foreach (var data in engine.GetComponent<SpriteEffectDataManager>().SpriteEffectData.Data)
+                Console.WriteLine("chat log " + string.Join(" / ", scene.Chat.ChatList.Select(c => c.MainCharacterNameText + ": " + c.Text)));
+                Console.WriteLine("call log " + string.Join(" / ", scene.Call.CallList.Select(c => c.MainCharacterNameText + ": " + c.Text)));
+                foreach (var data in scene.Effects.SpriteEffectData.Data)
                 {
                     PrintComponents(data.Target);
                 }
                 break;
             case "choice":
                 w = Words(rest, 4);
-                selections.AddLuckySelection(w[0], w[3], new ExpressionParser(w[1]), new ExpressionParser(w[2]), null, null, null, null);
-                foreach (AdvLuckySelection selection in selections.Selections)
+                scene.Selections.AddLuckySelection(w[0], w[3], new ExpressionParser(w[1]), new ExpressionParser(w[2]), null, null, null, null);
+                foreach (AdvLuckySelection selection in scene.Selections.Selections)
                 {
                     Console.WriteLine(selection.Label + " \"" + selection.Text + "\" lucky " + selection.LuckyExp.Exp + " if " + selection.Exp.Exp);
                 }
                 break;
             case "compass":
-                compass.SetActive(true);
+                scene.Compass.gameObject.SetActive(true);
                 PrintCompass();
                 break;
             case "gyro":
@@ -276,7 +141,7 @@ static class Program
                 break;
             case "press":
             case "release":
-                ButtonEventHandler arrow = compass.GetComponent<CompassWindow>().GetUIComponent<ButtonEventHandler>(rest == "left" ? "Left" : "Right");
+                ButtonEventHandler arrow = scene.Compass.GetUIComponent<ButtonEventHandler>(rest == "left" ? "Left" : "Right");
                 if (w[0] == "press")
                 {
                     arrow.OnPointerDown(new PointerEventData(null));
@@ -292,8 +157,8 @@ static class Program
                 break;
             case "player":
                 w = Words(rest, 3);
-                bar.player.position = new Vector3(float.Parse(w[0]), float.Parse(w[1]), 0);
-                bar.player.localRotation = Quaternion.Euler(0, 0, float.Parse(w[2]));
+                scene.Bar.player.position = new Vector3(float.Parse(w[0]), float.Parse(w[1]), 0);
+                scene.Bar.player.localRotation = Quaternion.Euler(0, 0, float.Parse(w[2]));
                 PrintBar();
                 break;
             case "waypoint":
@@ -301,11 +166,11 @@ static class Program
                 PrintBar();
                 break;
             case "server":
-                app.AppConfig.resourceType = AppConfig.ResourceType.Server;
-                app.AppConfig.serverUrl = rest;
+                scene.App.AppConfig.resourceType = AppConfig.ResourceType.Server;
+                scene.App.AppConfig.serverUrl = rest;
                 break;
             case "start":
-                CopyAndWait(() => { app.gameObject.SetActive(true); }, () => app.Get<ResourceModule>().InitProgress >= 1);
+                CopyAndWait(() => { scene.App.gameObject.SetActive(true); }, () => scene.App.Get<ResourceModule>().InitProgress >= 1);
                 Console.WriteLine("manifest " + string.Join(" ", ResourceModule.Manifest.GetAllAssetBundles()));
                 break;
             case "bundle":
@@ -313,9 +178,9 @@ static class Program
                 break;
             case "utage":
                 w = Words(rest, 2);
-                starter.Strage = Enum.Parse<AdvEngineStarter.StrageType>(w[0]);
-                starter.ServerUrl = w.ElementAtOrDefault(1);
-                CopyAndWait(starter.LoadEngine, () => ResourceModule.UtageAssetBundleManifest != null);
+                scene.Starter.Strage = Enum.Parse<AdvEngineStarter.StrageType>(w[0]);
+                scene.Starter.ServerUrl = w.ElementAtOrDefault(1);
+                CopyAndWait(scene.Starter.LoadEngine, () => ResourceModule.UtageAssetBundleManifest != null);
                 Console.WriteLine("utage manifest " + string.Join(" ", ResourceModule.UtageAssetBundleManifest.GetAllAssetBundles()));
                 break;
             case "procedure":
@@ -324,26 +189,26 @@ static class Program
             case "search":
                 string[] parts = rest.Split('|');
                 SearchData row = new SearchData { title = parts[0].Trim(), preview = parts.ElementAtOrDefault(1)?.Trim() ?? "" };
-                searchRow.SetData(row);
+                scene.SearchRow.SetData(row);
                 Console.WriteLine("row height " + row.cellSize);
                 break;
             case "color":
-                setColor.SetGraphicColor(rest);
-                Console.WriteLine("image color " + setColor.GetComponent<Image>().color);
+                scene.SetColor.SetGraphicColor(rest);
+                Console.WriteLine("image color " + scene.SetColor.GetComponent<Image>().color);
                 break;
             case "mirror":
-                mirrorSource.text = rest;
+                scene.MirrorSource.text = rest;
                 Frames(1);
-                Console.WriteLine("mirrored \"" + mirrorTarget.text + "\"");
+                Console.WriteLine("mirrored \"" + scene.MirrorTarget.text + "\"");
                 break;
             case "forum":
                 if (rest == "appear")
                 {
-                    tapTap.OnForumAppear();
+                    scene.TapTap.OnForumAppear();
                 }
                 else
                 {
-                    tapTap.OnForumDisappear();
+                    scene.TapTap.OnForumDisappear();
                 }
                 break;
             default:
@@ -362,24 +227,24 @@ static class Program
 
     static void PrintGauges()
     {
-        Console.WriteLine("lucky " + (lucky.gameObject.activeSelf ? "shown" : "hidden") + " alpha " + lucky.alpha + " text \"" + luckyText.text + "\"; trust "
-            + (trust.gameObject.activeSelf ? "shown" : "hidden") + " alpha " + trust.alpha + " value " + trustSlider.value);
+        Console.WriteLine("lucky " + (scene.Lucky.gameObject.activeSelf ? "shown" : "hidden") + " alpha " + scene.Lucky.alpha + " text \"" + scene.LuckyText.text + "\"; trust "
+            + (scene.Trust.gameObject.activeSelf ? "shown" : "hidden") + " alpha " + scene.Trust.alpha + " value " + scene.TrustSlider.value);
     }
 
     static void PrintComponents(string target)
     {
-        GameObject obj = engine.GraphicManager.FindObjectOrLayer(target);
+        GameObject obj = scene.Engine.GraphicManager.FindObjectOrLayer(target);
         Console.WriteLine(target + ": " + (obj == null ? "not found" : string.Join(" ", obj.GetComponents<Component>().Select(c => c.GetType().Name))));
     }
 
     static void Click(string what)
     {
-        CompassWindow window = compass.GetComponent<CompassWindow>();
+        CompassWindow window = scene.Compass;
         string[] w = Words(what, 2);
         string name = w[0] == "tip" ? "Tip" : w[0] == "gyro" ? "GyroToggle" : w[0] == "buttons" ? "BtnToggle" : "SpiritBtn" + w[1];
         GameObject target = window.GetUIObject(name);
         // A tap reaches only what is shown.
-        if (!compass.activeSelf || !target.activeInHierarchy)
+        if (!scene.Compass.gameObject.activeSelf || !target.activeInHierarchy)
         {
             Console.WriteLine(name + " is not shown");
         }
@@ -395,10 +260,10 @@ static class Program
 
     static void PrintCompass()
     {
-        CompassWindow window = compass.GetComponent<CompassWindow>();
+        CompassWindow window = scene.Compass;
         string shown = string.Join(" ", new[] { "Tip", "Left", "Right", "Panel", "SpiritBtn1", "SpiritBtn2", "SpiritBtn3", "Light" }.Where(n => window.GetUIObject(n).activeInHierarchy));
-        Console.WriteLine("compass " + (compass.activeSelf ? "open" : "closed") + ", mode " + PlayerPrefs.GetInt("CompassMode") + ", pointer " + window.GetUIObject("Pointer").transform.localEulerAngles.z.ToString("0.0")
-            + ", shown [" + shown + "], " + UIAsset.paramJson + "=" + engine.Param.GetParameter(UIAsset.paramJson));
+        Console.WriteLine("compass " + (scene.Compass.gameObject.activeSelf ? "open" : "closed") + ", mode " + PlayerPrefs.GetInt("CompassMode") + ", pointer " + window.GetUIObject("Pointer").transform.localEulerAngles.z.ToString("0.0")
+            + ", shown [" + shown + "], " + UIAsset.paramJson + "=" + scene.Engine.Param.GetParameter(UIAsset.paramJson));
     }
 
     static void Waypoints(string[] w)
@@ -408,17 +273,17 @@ static class Program
             case "add":
                 Transform target = new GameObject(w[1]).transform;
                 target.position = new Vector3(float.Parse(w[2]), float.Parse(w[3]), 0);
-                Console.WriteLine("added " + bar.Add(w[1], new Waypoint { icon = waypointIcon, target = target }));
+                Console.WriteLine("added " + scene.Bar.Add(w[1], new Waypoint { icon = scene.WaypointIcon, target = target }));
                 break;
             case "remove":
-                Console.WriteLine("removed " + bar.Remove(w[1]));
+                Console.WriteLine("removed " + scene.Bar.Remove(w[1]));
                 break;
             case "clear":
-                bar.Clear();
+                scene.Bar.Clear();
                 break;
             case "color":
-                bar.SetColor(w[1], ColorUtil.ParseColor(w[2]));
-                Console.WriteLine(w[1] + " color " + bar.Get(w[1]).obj.GetComponent<Text>().color);
+                scene.Bar.SetColor(w[1], ColorUtil.ParseColor(w[2]));
+                Console.WriteLine(w[1] + " color " + scene.Bar.Get(w[1]).obj.GetComponent<Text>().color);
                 break;
         }
     }
@@ -426,7 +291,7 @@ static class Program
     static void PrintBar()
     {
         Frames(1);
-        foreach (var pair in bar.poles.Concat(bar.waypoints))
+        foreach (var pair in scene.Bar.poles.Concat(scene.Bar.waypoints))
         {
             Console.WriteLine(pair.Key + " x " + pair.Value.obj.localPosition.x.ToString("0.0") + " alpha " + pair.Value.grp.alpha.ToString("0.##"));
         }
@@ -458,7 +323,7 @@ static class Program
     static void LoadBundle(string name)
     {
         bool loaded = false;
-        IAssetRequest<BundleRequest> request = app.Get<ResourceModule>().Load(name, bundle =>
+        IAssetRequest<BundleRequest> request = scene.App.Get<ResourceModule>().Load(name, bundle =>
         {
             Console.WriteLine("dependencies [" + string.Join(" ", bundle.Dependencies.Keys) + "]");
             bundle.LoadAsset(loader =>
@@ -477,8 +342,8 @@ static class Program
     static void StartProcedures(string[] names)
     {
         ProcedureBase[] procedures = names.Select(n => (ProcedureBase)Activator.CreateInstance(Type.GetType(n + "Procedure", true))).ToArray();
-        IProcedureModule module = app.Get<IProcedureModule>();
-        module.Initialize(app.Get<IFsmModule>(), procedures);
+        IProcedureModule module = scene.App.Get<IProcedureModule>();
+        module.Initialize(scene.App.Get<IFsmModule>(), procedures);
         module.StartProcedure(procedures[0].GetType());
         for (int i = 0; i < 4; i++)
         {

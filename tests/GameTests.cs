@@ -193,7 +193,7 @@ public class GameTests : IDisposable
     public void CompassWindowFindsTheSpiritAndTakesTheClickedCharm()
     {
         Scene scene = new Scene();
-        CompassWindow window = Scene.CompassWindow();
+        CompassWindow window = scene.Compass;
         scene.Engine.Param.SetParameter(UIAsset.paramJson, 13);
         PlayerPrefs.SetInt("CompassTip", 1);
         UnityEngine.Random.InitState(1);
@@ -227,7 +227,7 @@ public class GameTests : IDisposable
     public void CompassSpiritLiesWithinFiftyDegreesOfHeadingZero()
     {
         Scene scene = new Scene();
-        CompassWindow window = Scene.CompassWindow();
+        CompassWindow window = scene.Compass;
         scene.Engine.Param.SetParameter(UIAsset.paramJson, 1);
         PlayerPrefs.SetInt("CompassTip", 1);
         for (int seed = 0; seed < 5; seed++)
@@ -250,7 +250,9 @@ public class GameTests : IDisposable
     [Fact]
     public void CompassBarPlacesWaypointsByBearing()
     {
-        CompassBar bar = Scene.CompassBar(out Transform icon);
+        Scene scene = new Scene();
+        CompassBar bar = scene.Bar;
+        Transform icon = scene.WaypointIcon;
         Waypoint east = new Waypoint { icon = icon, target = new GameObject("Camp").transform };
         Waypoint south = new Waypoint { icon = icon, target = new GameObject("Cave").transform };
         east.target.position = new Vector3(10, 0, 0);
@@ -304,10 +306,7 @@ public class GameTests : IDisposable
     [Fact]
     public void SearchRowGrowsWithItsPreview()
     {
-        SearchView row = Scene.Add<SearchView>("SearchRow", null);
-        ((RectTransform)row.transform).sizeDelta = new Vector2(200, 0);
-        row.title = Scene.Add<UguiNovelText>("Title", row.transform);
-        row.preview = Scene.Add<UguiNovelText>("Preview", row.transform);
+        SearchView row = new Scene().SearchRow;
         SearchData shortRow = new SearchData { title = "Old letters", preview = "A short note." };
         SearchData longRow = new SearchData { title = "Old letters", preview = "A much longer preview that runs on for several lines before it finally stops somewhere." };
         row.SetData(shortRow);
@@ -318,8 +317,8 @@ public class GameTests : IDisposable
     [Fact]
     public void SetColorTakesHexAndNames()
     {
-        Image image = Scene.Add<Image>("Image", null);
-        SetColor setColor = image.gameObject.AddComponent<SetColor>();
+        SetColor setColor = new Scene().SetColor;
+        Image image = setColor.GetComponent<Image>();
         setColor.SetGraphicColor("#FF000080");
         Assert.Equal((1f, 0f, 0f, 128 / 255f), (image.color.r, image.color.g, image.color.b, image.color.a));
         setColor.SetGraphicColor("cyan");
@@ -329,11 +328,9 @@ public class GameTests : IDisposable
     [Fact]
     public void SetUnifiedTextMirrorsAfterAFrame()
     {
-        Text target = Scene.Add<Text>("UnifiedText", null);
-        Text source = Scene.Add<Text>("SourceText", null);
-        source.gameObject.AddComponent<SetUnifiedText>().unifiedText = target;
-        source.text = "Same text on both";
+        Scene scene = new Scene();
+        scene.MirrorSource.text = "Same text on both";
         Frames(1);
-        Assert.Equal("Same text on both", target.text);
+        Assert.Equal("Same text on both", scene.MirrorTarget.text);
     }
 }
