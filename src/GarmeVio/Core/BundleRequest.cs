@@ -146,11 +146,7 @@ namespace GarmeVio.Core
 
         protected virtual string GetDownloadUrl(IResourceModule resourceManager, string assetName, RequestOption option)
         {
-            string downURL = resourceManager.GetResourceRootPath(option);
-            downURL = FilePathUtil.Combine(downURL, ResourceModule.AssetBundlePath, assetName);
-            downURL = FilePathUtil.AddFileProtocol(downURL);
-            downURL = FilePathUtil.Format(downURL);
-            return downURL;
+            return BytesRequest.DownloadUrl(resourceManager, assetName, option);
         }
 
         public void LoadAsset(LoadAssetCompleteCallback loadAssetCompleteCallback)

@@ -65,6 +65,14 @@ namespace GarmeVio.Core
 
         protected virtual string GetDownloadUrl(IResourceModule resourceManager, string assetName, RequestOption option)
         {
+            return DownloadUrl(resourceManager, assetName, option);
+        }
+
+        /// <summary>
+        /// The address of a bundle folder file under the option's root; BundleRequest uses it too.
+        /// </summary>
+        internal static string DownloadUrl(IResourceModule resourceManager, string assetName, RequestOption option)
+        {
             string downURL = resourceManager.GetResourceRootPath(option);
             downURL = FilePathUtil.Combine(downURL, ResourceModule.AssetBundlePath, assetName);
             downURL = FilePathUtil.AddFileProtocol(downURL);
