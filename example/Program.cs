@@ -302,12 +302,7 @@ static class Program
     {
         Dictionary<string, DateTime> before = Files();
         start();
-        for (int i = 0; i < 300 && !done(); i++)
-        {
-            // Frames take real time, so a server's replies arrive while they run.
-            System.Threading.Thread.Sleep(10);
-            Frames(1);
-        }
+        RunUntil(done);
         foreach (var file in Files().Where(f => !before.TryGetValue(f.Key, out DateTime time) || time != f.Value))
         {
             Console.WriteLine("copied " + Path.GetRelativePath(Application.persistentDataPath, file.Key).Replace('\\', '/'));
@@ -332,7 +327,14 @@ static class Program
                 loaded = true;
             });
         });
-        for (int i = 0; i < 300 && request != null && !loaded && request.Error == null; i++)
+        RunUntil(() => request == null || loaded || request.Error != null);
+    }
+
+    // Runs frames, 300 at most, until done says so. Frames take real time, so a server's replies
+    // arrive while they run.
+    static void RunUntil(Func<bool> done)
+    {
+        for (int i = 0; i < 300 && !done(); i++)
         {
             System.Threading.Thread.Sleep(10);
             Frames(1);
@@ -353,9 +355,9 @@ static class Program
     }
 }
 
-// The example's procedures, as the framework's caller supplies them: Launch goes on to Splash,
-// Splash to Menu, each after one update.
-class LaunchProcedure : ProcedureBase
+// The example's procedures, as the framework's caller supplies them (the tests use them too):
+// Launch goes on to Splash, Splash to Menu, each after one update.
+public class LaunchProcedure : ProcedureBase
 {
     protected override void OnUpdate(IFsm<IProcedure> fsm, float elapseSeconds)
     {
@@ -363,7 +365,7 @@ class LaunchProcedure : ProcedureBase
     }
 }
 
-class SplashProcedure : ProcedureBase
+public class SplashProcedure : ProcedureBase
 {
     protected override void OnUpdate(IFsm<IProcedure> fsm, float elapseSeconds)
     {
@@ -371,6 +373,6 @@ class SplashProcedure : ProcedureBase
     }
 }
 
-class MenuProcedure : ProcedureBase
+public class MenuProcedure : ProcedureBase
 {
 }

@@ -136,10 +136,12 @@ public class FrameworkTests : IDisposable
         Package();
         StartApp();
         IProcedureModule procedures = app.Get<IProcedureModule>();
-        procedures.Initialize(app.Get<IFsmModule>(), new LaunchProcedure(), new MenuProcedure());
+        procedures.Initialize(app.Get<IFsmModule>(), new LaunchProcedure(), new SplashProcedure(), new MenuProcedure());
         procedures.StartProcedure<LaunchProcedure>();
         Assert.IsType<LaunchProcedure>(procedures.CurrentProcedure);
-        Frames(2);
+        Frames(1);
+        Assert.IsType<SplashProcedure>(procedures.CurrentProcedure);
+        Frames(1);
         Assert.IsType<MenuProcedure>(procedures.CurrentProcedure);
     }
 
@@ -217,17 +219,5 @@ public class FrameworkTests : IDisposable
         Assert.False(resources.AllLoader.ContainsKey("b.bytesLocal"));
         Assert.True(idle == null);
         Assert.Same(held, resources.AllLoader["c.bytesLocal"]);
-    }
-
-    class LaunchProcedure : ProcedureBase
-    {
-        protected override void OnUpdate(IFsm<IProcedure> fsm, float elapseSeconds)
-        {
-            ChangeState<MenuProcedure>(fsm);
-        }
-    }
-
-    class MenuProcedure : ProcedureBase
-    {
     }
 }
