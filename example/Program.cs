@@ -105,7 +105,13 @@ static class Program
                 new AdvCommandSpriteEffectBase(new StringGridRow(null, 0, new[] { "SpriteEffect", w[0], w[1], w.ElementAtOrDefault(2) ?? "", w.ElementAtOrDefault(3) ?? "" })).DoCommand(scene.Engine);
                 PrintComponents(w[0]);
                 break;
+            case "endeffect":
+                w = Words(rest, 2);
+                scene.Effects.CloseEffect(new AdvCommandSpriteEffectBase(new StringGridRow(null, 0, new[] { "SpriteEffect", w[0], w[1] })));
+                Console.WriteLine("effects " + string.Join(" ", scene.Effects.SpriteEffectData.Data.Select(d => d.Target + ":" + d.ImageEffectType)));
+                break;
             case "save":
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(rest)));
                 using (BinaryWriter writer = new BinaryWriter(File.Create(rest)))
                 {
                     scene.Engine.WriteSaveData(writer);
@@ -116,8 +122,10 @@ static class Program
                 {
                     scene.Engine.ReadSaveData(reader);
                 }
-                Console.WriteLine("chat log " + string.Join(" / ", scene.Chat.ChatList.Select(c => c.MainCharacterNameText + ": " + c.Text)));
-                Console.WriteLine("call log " + string.Join(" / ", scene.Call.CallList.Select(c => c.MainCharacterNameText + ": " + c.Text)));
+                // Rows the load replaced are gone at the end of the frame.
+                Frames(1);
+                PrintRows(scene.ChatWindow);
+                PrintRows(scene.CallWindow);
                 foreach (var data in scene.Effects.SpriteEffectData.Data)
                 {
                     PrintComponents(data.Target);
@@ -182,6 +190,12 @@ static class Program
                 scene.Starter.ServerUrl = w.ElementAtOrDefault(1);
                 CopyAndWait(scene.Starter.LoadEngine, () => ResourceModule.UtageAssetBundleManifest != null);
                 Console.WriteLine("utage manifest " + string.Join(" ", ResourceModule.UtageAssetBundleManifest.GetAllAssetBundles()));
+                break;
+            case "utagebundle":
+                bool ended = false;
+                scene.App.StartCoroutine(scene.App.Get<ResourceModule>().LoadUtageAsset(Utage.FilePathUtil.Combine(ResourceModule.GetDynamicStrageRoot(), rest),
+                    request => PrintBundle(rest, request, () => ended = true), error => { Console.WriteLine("failed: " + error); ended = true; }));
+                RunUntil(() => ended);
                 break;
             case "procedure":
                 StartProcedures(Words(rest, int.MaxValue));
@@ -318,16 +332,19 @@ static class Program
     static void LoadBundle(string name)
     {
         bool loaded = false;
-        IAssetRequest<BundleRequest> request = scene.App.Get<ResourceModule>().Load(name, bundle =>
-        {
-            Console.WriteLine("dependencies [" + string.Join(" ", bundle.Dependencies.Keys) + "]");
-            bundle.LoadAsset(loader =>
-            {
-                Console.WriteLine(name + ": " + ((TextAsset)loader.Asset).text);
-                loaded = true;
-            });
-        });
+        IAssetRequest<BundleRequest> request = scene.App.Get<ResourceModule>().Load(name, bundle => PrintBundle(name, bundle, () => loaded = true));
         RunUntil(() => request == null || loaded || request.Error != null);
+    }
+
+    // Prints the bundle's dependencies, then its text once its asset is loaded.
+    static void PrintBundle(string name, BundleRequest bundle, Action loaded)
+    {
+        Console.WriteLine("dependencies [" + string.Join(" ", bundle.Dependencies.Keys) + "]");
+        bundle.LoadAsset(loader =>
+        {
+            Console.WriteLine(name + ": " + ((TextAsset)loader.Asset).text);
+            loaded();
+        });
     }
 
     // Runs frames, 300 at most, until done says so. Frames take real time, so a server's replies

@@ -16,6 +16,15 @@ public class AdvChatMessageWindow : MonoBehaviour
         AddText(row.transform, "Text", data.Text);
     }
 
+    // Removes every row; they are gone at the end of the frame.
+    public void ClearRows()
+    {
+        foreach (Transform row in transform)
+        {
+            Destroy(row.gameObject);
+        }
+    }
+
     static void AddText(Transform row, string name, string value)
     {
         GameObject obj = new GameObject(name);

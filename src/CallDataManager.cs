@@ -77,6 +77,7 @@ public class CallDataManager : MonoBehaviour, Utage.IAdvSaveData, Utage.IBinaryI
     public void OnClear()
     {
         callList.Clear();
+        callMessageWindow.ClearRows();
     }
 
     // 指定した形でログをバイナリにして保存
@@ -120,6 +121,8 @@ public class CallDataManager : MonoBehaviour, Utage.IAdvSaveData, Utage.IBinaryI
                 {
                     //チャットデータへ追加
                     AddChat(data);
+                    // 読み込んだログをウィンドウにも追加
+                    callMessageWindow.AddRow(data, true);
                 }
 
             }

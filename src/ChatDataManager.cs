@@ -78,6 +78,7 @@ public class ChatDataManager : MonoBehaviour, IAdvSaveData, IBinaryIO
 	public void OnClear()
 	{
 		chatlist.Clear();
+		chatMessageWindow.ClearRows();
 	}
 
 	// 指定した形でログをバイナリにして保存
@@ -121,6 +122,8 @@ public class ChatDataManager : MonoBehaviour, IAdvSaveData, IBinaryIO
 				{
                     //チャットデータへ追加
 					AddChat(data);
+					// 読み込んだログをウィンドウにも追加
+					chatMessageWindow.AddRow(data, true);
 				}
 
 			}

@@ -109,14 +109,15 @@ public class FrameworkTests : IDisposable
     }
 
     [Fact]
-    public void LoadEngineCopiesUtageBundlesAndLoadsTheirManifest()
+    public void LoadEngineCopiesUtageBundlesAndLoadUtageAssetLoadsOne()
     {
         Package();
         string target = AssetBundleHelper.RuntimeAssetBundleTarget().ToString();
         string from = Path.Combine(stream, "Norvatec", target), to = Path.Combine(data, "Norvatec", target);
-        Write(Path.Combine(from, target), "UnityFS\nAssetBundleManifest\nscenario.bytes:\n");
+        Write(Path.Combine(from, target), "UnityFS\nAssetBundleManifest\nscenario.bytes: chara.bytes\nchara.bytes:\n");
         Write(Path.Combine(from, "scenario.bytes"), "UnityFS\n*Start");
-        Write(Path.Combine(from, "ResourceInfo.csv"), $"1.0\n{target},m1,50\nscenario.bytes,s1,38\n");
+        Write(Path.Combine(from, "chara.bytes"), "UnityFS\nsprites");
+        Write(Path.Combine(from, "ResourceInfo.csv"), $"1.0\n{target},m1,50\nscenario.bytes,s1,38\nchara.bytes,c1,40\n");
         app = new GameObject("App").AddComponent<App>();
         GameObject engine = new GameObject("AdvEngine");
         engine.AddComponent<AdvEngine>();
@@ -127,7 +128,21 @@ public class FrameworkTests : IDisposable
         Frames(() => ResourceModule.UtageAssetBundleManifest != null);
         Assert.Equal("UnityFS\n*Start", File.ReadAllText(Path.Combine(to, "scenario.bytes")));
         Assert.True(File.Exists(Path.Combine(to, "ResourceInfo.csv")));
-        Assert.Equal(new[] { "scenario.bytes" }, ResourceModule.UtageAssetBundleManifest.GetAllAssetBundles());
+        Assert.Equal(new[] { "scenario.bytes", "chara.bytes" }, ResourceModule.UtageAssetBundleManifest.GetAllAssetBundles());
+
+        ResourceModule resources = app.Get<ResourceModule>();
+        UtageBundleRequest got = null;
+        string text = null, failed = null;
+        app.StartCoroutine(resources.LoadUtageAsset(FilePathUtil.Combine(ResourceModule.GetDynamicStrageRoot(), "scenario.bytes"), r =>
+        {
+            got = r;
+            r.LoadAsset(l => text = ((TextAsset)l.Asset).text);
+        }, null));
+        app.StartCoroutine(resources.LoadUtageAsset(FilePathUtil.Combine(ResourceModule.GetDynamicStrageRoot(), "none.bytes"), null, e => failed = e));
+        Frames(() => text != null && failed != null);
+        Assert.Equal("*Start", text);
+        Assert.True(got.Dependencies["chara.bytes"].IsDone);
+        Assert.Contains("none.bytes", failed);
     }
 
     [Fact]

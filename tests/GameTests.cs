@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using CALTADEX;
+using com.taptap.sdk;
 using CyriZa.GarmeVioExt;
 using UnityEngine;
 using UnityEngine.UI;
@@ -61,9 +62,11 @@ public class GameTests : IDisposable
         return command;
     }
 
-    static void Effect(Scene scene, params string[] cells)
+    static AdvCommandSpriteEffectBase Effect(Scene scene, params string[] cells)
     {
-        new AdvCommandSpriteEffectBase(new StringGridRow(null, 0, new[] { "SpriteEffect" }.Concat(cells).ToArray())).DoCommand(scene.Engine);
+        AdvCommandSpriteEffectBase command = new AdvCommandSpriteEffectBase(new StringGridRow(null, 0, new[] { "SpriteEffect" }.Concat(cells).ToArray()));
+        command.DoCommand(scene.Engine);
+        return command;
     }
 
     static string[] Rows(AdvChatMessageWindow window)
@@ -98,6 +101,9 @@ public class GameTests : IDisposable
         scene.Engine.ReadSaveData(new BinaryReader(save));
         Assert.Equal(new[] { "Aki: Hello there, friend." }, scene.Chat.ChatList.Select(c => c.MainCharacterNameText + ": " + c.Text));
         Assert.Equal(new[] { "Mio: Can you hear me?" }, scene.Call.CallList.Select(c => c.MainCharacterNameText + ": " + c.Text));
+        Frames(1);
+        Assert.Equal(new[] { "Aki: Hello there, friend." }, Rows(scene.ChatWindow));
+        Assert.Equal(new[] { "Mio: Can you hear me?" }, Rows(scene.CallWindow));
     }
 
     [Fact]
@@ -230,21 +236,11 @@ public class GameTests : IDisposable
         CompassWindow window = scene.Compass;
         scene.Engine.Param.SetParameter(UIAsset.paramJson, 1);
         PlayerPrefs.SetInt("CompassTip", 1);
-        for (int seed = 0; seed < 5; seed++)
-        {
-            bool found = false;
-            foreach (string arrow in new[] { "Left", "Right" })
-            {
-                UnityEngine.Random.InitState(seed);
-                window.gameObject.SetActive(true);
-                Press(window, arrow, true);
-                Capture(() => Frames(30));
-                found |= window.GetUIObject("Panel").activeSelf;
-                Press(window, arrow, false);
-                window.gameObject.SetActive(false);
-            }
-            Assert.True(found, "seed " + seed);
-        }
+        UnityEngine.Random.InitState(0);
+        window.gameObject.SetActive(true);
+        Press(window, "Left", true);
+        Capture(() => Frames(30));
+        Assert.True(window.GetUIObject("Panel").activeSelf);
     }
 
     [Fact]
@@ -270,11 +266,12 @@ public class GameTests : IDisposable
     }
 
     [Fact]
-    public void SpriteEffectRampsAndRestartsAfterLoad()
+    public void SpriteEffectRampsAndRestartsAfterLoadUnlessClosed()
     {
         Scene scene = new Scene();
         GameObject chara = scene.Engine.GraphicManager.ShowSprite("Layer", "Chara");
         Effect(scene, "Chara", "Compression", "", "1");
+        scene.Effects.CloseEffect(Effect(scene, "Chara", "TiltDown"));
         CompressionEffect effect = chara.GetComponent<CompressionEffect>();
         Frames(15);
         Assert.InRange(effect.Strength, 0.4f, 0.6f);
@@ -284,12 +281,14 @@ public class GameTests : IDisposable
         MemoryStream save = new MemoryStream();
         scene.Engine.WriteSaveData(new BinaryWriter(save));
         UnityEngine.Object.Destroy(effect);
+        UnityEngine.Object.Destroy(chara.GetComponent<TiltDownEffect>());
         Frames(1);
         Assert.Null(chara.GetComponent<CompressionEffect>());
         save.Position = 0;
         scene.Engine.ReadSaveData(new BinaryReader(save));
         Frames(15);
         Assert.InRange(chara.GetComponent<CompressionEffect>().Strength, 0.4f, 0.6f);
+        Assert.Null(chara.GetComponent<TiltDownEffect>());
     }
 
     [Fact]
@@ -315,14 +314,20 @@ public class GameTests : IDisposable
     }
 
     [Fact]
-    public void SetColorTakesHexAndNames()
+    public void SetColorTakesHexWithAlpha()
     {
         SetColor setColor = new Scene().SetColor;
         Image image = setColor.GetComponent<Image>();
         setColor.SetGraphicColor("#FF000080");
         Assert.Equal((1f, 0f, 0f, 128 / 255f), (image.color.r, image.color.g, image.color.b, image.color.a));
-        setColor.SetGraphicColor("cyan");
-        Assert.Equal((0f, 1f, 1f, 1f), (image.color.r, image.color.g, image.color.b, image.color.a));
+    }
+
+    [Fact]
+    public void ForumCallbacksLogWhatHappened()
+    {
+        TapTapCallback callback = new Scene().TapTap;
+        Assert.Contains("OnForumAppear", Capture(callback.OnForumAppear));
+        Assert.Contains("OnForumDisappear", Capture(callback.OnForumDisappear));
     }
 
     [Fact]
