@@ -2,7 +2,6 @@
 // Rect, and Random over System.Random (InitState seeds it).
 using System;
 using System.Globalization;
-#pragma warning disable CS0660, CS0661
 
 namespace UnityEngine;
 
@@ -10,17 +9,12 @@ public struct Vector2(float x, float y)
 {
     public float x = x, y = y;
 
-    public static Vector2 zero => new(0, 0);
-    public static Vector2 one => new(1, 1);
     public static Vector2 up => new(0, 1);
     public static Vector2 down => new(0, -1);
     public static Vector2 left => new(-1, 0);
     public static Vector2 right => new(1, 0);
     public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
-    public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
-    public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
     public static implicit operator Vector3(Vector2 v) => new(v.x, v.y, 0);
-    public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
 }
 
 public struct Vector3(float x, float y, float z = 0)
@@ -30,19 +24,12 @@ public struct Vector3(float x, float y, float z = 0)
     public static Vector3 zero => new(0, 0, 0);
     public static Vector3 one => new(1, 1, 1);
     public static Vector3 right => new(1, 0, 0);
-    public static Vector3 up => new(0, 1, 0);
-    public static Vector3 forward => new(0, 0, 1);
-    public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
-    public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
 
-    public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
     public static Vector3 Cross(Vector3 a, Vector3 b) => new(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
     public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
     public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
-    public static Vector3 operator *(float d, Vector3 a) => a * d;
     public static Vector3 operator /(Vector3 a, float d) => a * (1 / d);
-    public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
 }
 
 public struct Quaternion(float x, float y, float z, float w)
@@ -105,9 +92,7 @@ public static class Mathf
     public static float Max(float a, float b) => MathF.Max(a, b);
     public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
     public static float Clamp01(float v) => Clamp(v, 0, 1);
-    public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
     public static float Repeat(float t, float length) => Clamp(t - MathF.Floor(t / length) * length, 0, length);
-    public static bool Approximately(float a, float b) => Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), 1e-44f);
 }
 
 public struct Color(float r, float g, float b, float a = 1)
@@ -115,16 +100,7 @@ public struct Color(float r, float g, float b, float a = 1)
     public float r = r, g = g, b = b, a = a;
 
     public static Color white => new(1, 1, 1);
-    public static Color black => new(0, 0, 0);
-    public static Color red => new(1, 0, 0);
-    public static Color green => new(0, 1, 0);
-    public static Color blue => new(0, 0, 1);
-    public static Color yellow => new(1, 0.92156863f, 0.015686275f);
-    public static Color clear => new(0, 0, 0, 0);
 
-    public static Color Lerp(Color x, Color y, float t) => new(Mathf.Lerp(x.r, y.r, t), Mathf.Lerp(x.g, y.g, t), Mathf.Lerp(x.b, y.b, t), Mathf.Lerp(x.a, y.a, t));
-    public static bool operator ==(Color x, Color y) => MathF.Abs(x.r - y.r) + MathF.Abs(x.g - y.g) + MathF.Abs(x.b - y.b) + MathF.Abs(x.a - y.a) < 1e-5f;
-    public static bool operator !=(Color x, Color y) => !(x == y);
     public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
 }
 
@@ -141,7 +117,4 @@ public static class Random
 
     // Both ends included.
     public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
-
-    // max excluded.
-    public static int Range(int min, int max) => min < max ? rng.Next(min, max) : min;
 }

@@ -51,9 +51,6 @@ public class Object
 
     public static void Destroy(Object obj) => PlayerLoop.doomed.Add(obj);
 
-    public static void DestroyImmediate(Object obj) => PlayerLoop.Kill(obj);
-    public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, true);
-
     // Copies the GameObject (or the component's one) with children and components; fields pointing into the
     // copied hierarchy are pointed at the copies, and events start with no listeners.
     public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
@@ -182,7 +179,6 @@ public class GameObject : Object
     }
 
     public T GetComponent<T>() => comps.OfType<T>().FirstOrDefault();
-    public Component GetComponent(Type type) => comps.FirstOrDefault(type.IsInstanceOfType);
     public T[] GetComponents<T>() => comps.OfType<T>().ToArray();
     public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
@@ -239,10 +235,8 @@ public class Component : Object
     public Transform transform => gameObj.transform;
     public override string name { get => gameObj.name; set => gameObj.name = value; }
     public T GetComponent<T>() => gameObj.GetComponent<T>();
-    public T[] GetComponents<T>() => gameObj.GetComponents<T>();
     public T GetComponentInChildren<T>(bool includeInactive = false) => gameObj.GetComponentInChildren<T>(includeInactive);
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObj.GetComponentsInChildren<T>(includeInactive);
-    public void SendMessage(string methodName, object value = null) => gameObj.SendMessage(methodName, value);
 
     internal virtual void Fresh()
     {
@@ -391,8 +385,6 @@ public static class PlayerLoop
     public static void RunFrame(float deltaTime = 1f / 30f)
     {
         Time.deltaTime = deltaTime;
-        Time.time += deltaTime;
-        Time.frameCount++;
         var bs = all.ToArray();
         var cs = cos.ToArray();
         foreach (var b in bs)
@@ -434,7 +426,7 @@ public static class PlayerLoop
         all.Clear();
         cos.Clear();
         doomed.Clear();
-        Time.deltaTime = Time.time = Time.frameCount = 0;
+        Time.deltaTime = 0;
     }
 
     internal static void Kill(Object o)

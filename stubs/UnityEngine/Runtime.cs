@@ -12,8 +12,6 @@ namespace UnityEngine;
 public static class Time
 {
     public static float deltaTime { get; internal set; }
-    public static float time { get; internal set; }
-    public static int frameCount { get; internal set; }
 }
 
 public static class Debug
@@ -25,7 +23,7 @@ public static class Debug
 
 public enum RuntimePlatform
 {
-    OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer, LinuxEditor, WebGLPlayer
+    OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer, WebGLPlayer
 }
 
 public static class Application
@@ -80,15 +78,6 @@ public static class PlayerPrefs
     public static float GetFloat(string key, float defaultValue = 0) => Prefs.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
     public static string GetString(string key, string defaultValue = "") => Prefs.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
     public static bool HasKey(string key) => Prefs.ContainsKey(key);
-
-    public static void DeleteAll()
-    {
-        Prefs.Clear();
-        if (File.Exists(FilePath))
-        {
-            File.Delete(FilePath);
-        }
-    }
 
     public static void Save()
     {

@@ -14,14 +14,6 @@ public class Transform : Component, IEnumerable
     public Quaternion localRotation { get; set; } = Quaternion.identity;
     public Vector3 localScale { get; set; } = Vector3.one;
 
-    public Transform parent
-    {
-        get => par;
-        set => SetParent(value);
-    }
-
-    public int childCount => kids.Count;
-    public Transform GetChild(int index) => kids[index];
     public IEnumerator GetEnumerator() => kids.ToArray().GetEnumerator();
 
     public Transform Find(string n) => kids.Find(k => k.name == n);
@@ -36,12 +28,6 @@ public class Transform : Component, IEnumerable
     {
         get => par == null ? localRotation : par.rotation * localRotation;
         set => localRotation = par == null ? value : Quaternion.Inverse(par.rotation) * value;
-    }
-
-    public Vector3 eulerAngles
-    {
-        get => rotation.eulerAngles;
-        set => rotation = Quaternion.Euler(value);
     }
 
     public Vector3 localEulerAngles
@@ -81,10 +67,4 @@ public class RectTransform : Transform
 {
     public Vector2 sizeDelta { get; set; }
     public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);
-
-    public Vector2 anchoredPosition
-    {
-        get => localPosition;
-        set => localPosition = new Vector3(value.x, value.y, localPosition.z);
-    }
 }

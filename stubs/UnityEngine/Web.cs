@@ -59,7 +59,6 @@ public class WWW : CustomYieldInstruction, IDisposable
     public bool isDone => task.IsCompleted;
     public override bool keepWaiting => !isDone;
     public byte[] bytes => isDone ? data : null;
-    public string text => bytes == null ? "" : Encoding.UTF8.GetString(data).TrimStart('\uFEFF');
     public AssetBundle assetBundle => bundle ?? (bundle = bytes == null ? null : AssetBundle.LoadFromMemory(data));
 
     public void Dispose()
@@ -139,5 +138,4 @@ public class TextAsset : Object
     }
 
     public string text { get; }
-    public byte[] bytes => Encoding.UTF8.GetBytes(text);
 }

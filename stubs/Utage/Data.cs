@@ -86,7 +86,7 @@ public class StringGridRow(StringGrid grid, int rowIndex, string[] strings)
 
 public enum AdvColumnName
 {
-    Command, Arg1, Arg2, Arg3, Arg4, Arg5, Arg6,
+    Command, Arg1, Arg2, Arg3, Arg4,
 }
 
 public abstract class AdvCommand(StringGridRow row)
@@ -275,12 +275,6 @@ public class AdvSoundSettingData : IAssetFileSettingData
 public class AdvSoundSetting
 {
     readonly Dictionary<string, AdvSoundSettingData> list = new();
-
-    // Host side: a sound label and its file.
-    public void Add(string label, string filePath)
-    {
-        list[label] = new AdvSoundSettingData { FilePath = filePath };
-    }
 
     public AdvSoundSettingData FindData(string label)
     {

@@ -221,12 +221,12 @@ public class AdvCameraManager(AdvEngine engine)
 
 public enum SoundType
 {
-    Bgm, Ambience, Voice, Se,
+    Se,
 }
 
 public enum SoundPlayMode
 {
-    Add, Cancel, NotPlaySame,
+    Add,
 }
 
 // The sound device: says on the console what it plays.
