@@ -83,7 +83,7 @@ static class Program
                 break;
             case "send":
                 w = Words(rest, 3);
-                AdvCommandSendMessage command = new AdvCommandSendMessage(new StringGridRow(null, 0, new[] { "SendMessage", w[0], w.ElementAtOrDefault(1) ?? "", w.ElementAtOrDefault(2) ?? "" }));
+                AdvCommandSendMessage command = new AdvCommandSendMessage(new StringGridRow(new[] { "SendMessage", w[0], w.ElementAtOrDefault(1) ?? "", w.ElementAtOrDefault(2) ?? "" }));
                 command.DoCommand(scene.Engine);
                 Console.WriteLine("IsWait " + command.IsWait);
                 Console.WriteLine(string.Join(", ", parameters.Select(p => p + "=" + scene.Engine.Param.GetParameter(p))));
@@ -102,12 +102,12 @@ static class Program
                 break;
             case "effect":
                 w = Words(rest, 4);
-                new AdvCommandSpriteEffectBase(new StringGridRow(null, 0, new[] { "SpriteEffect", w[0], w[1], w.ElementAtOrDefault(2) ?? "", w.ElementAtOrDefault(3) ?? "" })).DoCommand(scene.Engine);
+                new AdvCommandSpriteEffectBase(new StringGridRow(new[] { "SpriteEffect", w[0], w[1], w.ElementAtOrDefault(2) ?? "", w.ElementAtOrDefault(3) ?? "" })).DoCommand(scene.Engine);
                 PrintComponents(w[0]);
                 break;
             case "endeffect":
                 w = Words(rest, 2);
-                scene.Effects.CloseEffect(new AdvCommandSpriteEffectBase(new StringGridRow(null, 0, new[] { "SpriteEffect", w[0], w[1] })));
+                scene.Effects.CloseEffect(new AdvCommandSpriteEffectBase(new StringGridRow(new[] { "SpriteEffect", w[0], w[1] })));
                 Console.WriteLine("effects " + string.Join(" ", scene.Effects.SpriteEffectData.Data.Select(d => d.Target + ":" + d.ImageEffectType)));
                 break;
             case "save":

@@ -57,14 +57,14 @@ public class GameTests : IDisposable
 
     static AdvCommandSendMessage Send(Scene scene, params string[] cells)
     {
-        AdvCommandSendMessage command = new AdvCommandSendMessage(new StringGridRow(null, 0, new[] { "SendMessage" }.Concat(cells).ToArray()));
+        AdvCommandSendMessage command = new AdvCommandSendMessage(new StringGridRow(new[] { "SendMessage" }.Concat(cells).ToArray()));
         command.DoCommand(scene.Engine);
         return command;
     }
 
     static AdvCommandSpriteEffectBase Effect(Scene scene, params string[] cells)
     {
-        AdvCommandSpriteEffectBase command = new AdvCommandSpriteEffectBase(new StringGridRow(null, 0, new[] { "SpriteEffect" }.Concat(cells).ToArray()));
+        AdvCommandSpriteEffectBase command = new AdvCommandSpriteEffectBase(new StringGridRow(new[] { "SpriteEffect" }.Concat(cells).ToArray()));
         command.DoCommand(scene.Engine);
         return command;
     }

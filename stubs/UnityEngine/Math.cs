@@ -104,9 +104,9 @@ public struct Color(float r, float g, float b, float a = 1)
     public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
 }
 
-public struct Rect(float x, float y, float width, float height)
+public struct Rect
 {
-    public float x = x, y = y, width = width, height = height;
+    public float height;
 }
 
 public static class Random

@@ -66,5 +66,5 @@ public class Transform : Component, IEnumerable
 public class RectTransform : Transform
 {
     public Vector2 sizeDelta { get; set; }
-    public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);
+    public Rect rect => new Rect { height = sizeDelta.y };
 }

@@ -49,7 +49,7 @@ public class StringGrid
                 {
                     if (!end || cells.Count > 1 || cells[0].Length > 0)
                     {
-                        Rows.Add(new StringGridRow(this, Rows.Count, cells.ToArray()));
+                        Rows.Add(new StringGridRow(cells.ToArray()));
                     }
                     cells.Clear();
                 }
@@ -61,10 +61,8 @@ public class StringGrid
     public int DataTopRow { get; }
 }
 
-public class StringGridRow(StringGrid grid, int rowIndex, string[] strings)
+public class StringGridRow(string[] strings)
 {
-    public StringGrid Grid { get; } = grid;
-    public int RowIndex { get; } = rowIndex;
     public string[] Strings { get; } = strings;
     public bool IsEmpty { get { return Array.TrueForAll(Strings, string.IsNullOrWhiteSpace); } }
 

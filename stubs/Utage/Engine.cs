@@ -150,7 +150,7 @@ public class AdvPage
     public void SetText(string characterLabel, string text)
     {
         bool nobody = string.IsNullOrEmpty(characterLabel) || characterLabel == "-";
-        CurrentTextDataInPage = new AdvCommandText(new StringGridRow(null, 0, new[] { "", nobody ? "" : characterLabel, text }));
+        CurrentTextDataInPage = new AdvCommandText(new StringGridRow(new[] { "", nobody ? "" : characterLabel, text }));
         CharacterInfo = nobody ? null : new AdvCharacterInfo(characterLabel, characterLabel, null);
         onChangeText.Invoke(this);
     }
