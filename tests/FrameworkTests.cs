@@ -106,6 +106,11 @@ public class FrameworkTests : IDisposable
         Assert.Equal("bundle a", text);
         Assert.Equal(new[] { "b.bytes" }, got.Dependencies.Keys);
         Assert.True(got.Dependencies["b.bytes"].IsDone);
+        // Again, from the finished loaders: each is released as often as it was taken.
+        text = null;
+        app.Get<ResourceModule>().Load("A", r => r.LoadAsset(l => text = "again"));
+        Frames(() => text != null);
+        Assert.Equal((0, 0), (got.Dependencies["b.bytes"].RetainCount, app.Get<ResourceModule>().AllLoader["a.bytesLocal"].RetainCount));
     }
 
     [Fact]
@@ -143,6 +148,10 @@ public class FrameworkTests : IDisposable
         Assert.Equal("*Start", text);
         Assert.True(got.Dependencies["chara.bytes"].IsDone);
         Assert.Contains("none.bytes", failed);
+        // A later request for the same missing bundle shares the failed loader and hears of it too.
+        failed = null;
+        app.StartCoroutine(resources.LoadUtageAsset(FilePathUtil.Combine(ResourceModule.GetDynamicStrageRoot(), "none.bytes"), null, e => failed = e));
+        Frames(() => failed != null);
     }
 
     [Fact]
@@ -196,6 +205,14 @@ public class FrameworkTests : IDisposable
     }
 
     [Fact]
+    public void AppStartEndsWhenTheManifestIsMissing()
+    {
+        Package("1.1\na.bytes,a2,10\n");
+        StartApp();
+        Assert.Null(ResourceModule.Manifest);
+    }
+
+    [Fact]
     public void RowOutsideTheBundleFolderIsRefusedAndTheListNotSaved()
     {
         Package($"1.1\n{plat},m1,10\n../evil.bytes,e1,10\n");
@@ -222,7 +239,11 @@ public class FrameworkTests : IDisposable
         StartApp();
         ResourceModule resources = app.Get<ResourceModule>();
         AssetBundle idle = null;
-        resources.Load("B", r => r.LoadAsset(l => idle = l.Bundle));
+        resources.Load("B", r =>
+        {
+            r.LoadAsset(l => idle = l.Bundle);
+            r.LoadAsset(l => { });
+        });
         resources.Load("C", null);
         resources.Load("C", null);
         Frames(() => idle != null);

@@ -15,6 +15,7 @@ namespace GarmeVio.Core
         private string error;
         private Dictionary<string, ILoader> dependencies = new Dictionary<string, ILoader>();
         private bool isLoad;
+        private bool isRelease;
         private int completeNum = 0;
         private string[] dependencyNames;
         private LoadCompleteCallback<BundleRequest> completeCallback;
@@ -180,6 +181,7 @@ namespace GarmeVio.Core
         {
             completeNum++;
             loader.completeCallback -= DependonciesCompleteCallback;
+            loader.errorCallback -= ErrorCallback;
             // With three dependencies, the main bundle starts loading on the third completion;
             // dependency load order does not matter.
             if (dependencyNames != null && completeNum >= dependencyNames.Length && isLoad)
@@ -195,10 +197,22 @@ namespace GarmeVio.Core
         /// <param name="error"></param>
         private void ErrorCallback(ILoader loader, string error)
         {
-            // Only the main loader is unsubscribed here; dependency loaders keep this handler.
+            // The asset of a failed request is never loaded, so the loaders it holds are released
+            // here: every dependency, and the main loader when it is the one that failed.
+            loader.errorCallback -= ErrorCallback;
             this.loader.errorCallback -= ErrorCallback;
             this.error = error;
             isDone = true;
+            foreach (KeyValuePair<string, ILoader> item in dependencies)
+            {
+                item.Value.errorCallback -= ErrorCallback;
+                item.Value.Release();
+            }
+            if (loader == this.loader)
+            {
+                isRelease = true;
+                this.loader.Release();
+            }
             if (errorCallback != null)
             {
                 errorCallback(loader, error);
@@ -218,6 +232,13 @@ namespace GarmeVio.Core
                 {
                     item.Value.Release();
                 }
+            }
+            // The main loader is released once, though the handler runs twice when the caller loads
+            // the asset of a shared, finished loader at once.
+            if (!isRelease)
+            {
+                isRelease = true;
+                this.loader.Release();
             }
             this.loader.assetCompleteCallback -= LoadAssetCompleteCallback;
             if (assetCompleteCallback != null)

@@ -109,7 +109,9 @@ namespace GarmeVio.Core
         /// <param name="error"></param>
         private void ErrorCallback(ILoader loader, string error)
         {
+            this.loader.completeCallback -= RequestCompleteCallback;
             this.loader.errorCallback -= ErrorCallback;
+            this.loader.Release();
             this.error = error;
             isDone = true;
             if (errorCallback != null)

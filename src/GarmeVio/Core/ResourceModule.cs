@@ -119,6 +119,7 @@ namespace GarmeVio.Core
             // below relies on every path adding exactly one, or it never ends.
             int index = 0;
             string loadError =  string.Empty;
+            utageAssetProgress = 0.0f;
             for (int i = 0; i < rows.Length; i++)
             {
                 string assetName = rows[i].ParseCell<string>(0);
@@ -260,9 +261,8 @@ namespace GarmeVio.Core
             });
             manifestLoader.Load();
 
-            // Waits for Manifest as well as completion, so a failed manifest load keeps Init
-            // waiting for good.
-            while (!manifestLoader.IsDone || Manifest == null)
+            // Waits for Manifest as well as completion, unless the manifest failed to load.
+            while (!manifestLoader.IsDone || Manifest == null && string.IsNullOrEmpty(manifestLoader.Error))
             {
                 yield return null;
             }

@@ -150,9 +150,12 @@ namespace GarmeVio.Core
             {
                 if (!string.IsNullOrEmpty(error))
                 {
-                    errorCallback(this,error);
+                    if (errorCallback != null)
+                    {
+                        errorCallback(this,error);
+                    }
                 }
-                else
+                else if (completeCallback != null)
                 {
                     completeCallback(this);
                 }
@@ -209,8 +212,6 @@ namespace GarmeVio.Core
                     asset = request.asset;
                 }
             }
-            // Releases the reference taken by Load, whether or not an asset was loaded.
-            Release();
             if (assetCompleteCallback != null)
             {
                 assetCompleteCallback(this);
@@ -224,10 +225,10 @@ namespace GarmeVio.Core
             using (WWW request = new WWW(url))
             {
                 yield return request;
-                // On failure isDone stays false, so Retain never replays the error to later
-                // holders.
+                // A failure counts as done too, so Retain replays the error to later holders.
                 if (!string.IsNullOrEmpty(request.error))
                 {
+                    isDone = true;
                     error = string.Format("WWW[{0}] Error:{1}", url, request.error);
                     UnityEngine.Debug.LogError(error);
                     if (errorCallback != null)
