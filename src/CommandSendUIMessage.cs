@@ -321,7 +321,8 @@ public class CommandSendUIMessage : MonoBehaviour {
     private void ShowLucky()
     {
         lucky.gameObject.SetActive(true);
-        
+        // Kills a hide still pending, so it cannot fade the gauge out after it is shown.
+        lucky.DOKill();
         // The value is read from the "lucky" parameter when the tween starts, so the text shows
         // the value current at fade-in rather than at the call.
         lucky.DOFade(1f, 1f).OnStart(() => 
@@ -370,7 +371,7 @@ public class CommandSendUIMessage : MonoBehaviour {
     private void ShowTrust()
     {
         trust.gameObject.SetActive(true);
-        
+        trust.DOKill();
         trust.DOFade(1f, 1f).OnStart(() => 
         {
             //値を取得

@@ -213,10 +213,12 @@ public class CompassWindow : UIWindowBase
         spirit1.onClick.RemoveAllListeners();
         spirit2.onClick.RemoveAllListeners();
         spirit3.onClick.RemoveAllListeners();
+        tip.onClick.RemoveListener(OnClickTip);
         left.OnPointerDownEvent -= OnPointerDownLeft;
         right.OnPointerDownEvent -= OnPointerDownRight;
         left.OnPointerUpEvent -= OnPointerUpLeft;
         right.OnPointerUpEvent -= OnPointerUpRight;
+        gyrotoggle.onValueChanged.RemoveListener(OnDrapDownChange);
     }
 
     /// <summary>

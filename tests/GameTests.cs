@@ -180,6 +180,16 @@ public class GameTests : IDisposable
         Assert.False(scene.Lucky.gameObject.activeSelf);
         Assert.True(scene.Trust.gameObject.activeSelf);
         Assert.Equal(1, scene.Trust.alpha);
+
+        // A gauge shown again before its hide has ended stays shown.
+        foreach (CanvasGroup gauge in new[] { scene.Lucky, scene.Trust })
+        {
+            Send(scene, "Hide" + gauge.name);
+            Frames(30);
+            Send(scene, "Show" + gauge.name);
+            Frames(70);
+            Assert.Equal((true, 1f), (gauge.gameObject.activeSelf, gauge.alpha));
+        }
     }
 
     static void Press(CompassWindow window, string arrow, bool down)
@@ -227,6 +237,13 @@ public class GameTests : IDisposable
         Assert.Equal(3, scene.Engine.Param.GetParameter(UIAsset.paramJson));
         Assert.True(scene.Engine.UiManager.IsInputTrigCustom);
         Assert.False(window.gameObject.activeSelf);
+
+        // Gyro mode, once chosen, is kept when the window is closed and opened again.
+        window.gameObject.SetActive(true);
+        window.GetUIComponent<Toggle>("GyroToggle").isOn = true;
+        window.gameObject.SetActive(false);
+        window.gameObject.SetActive(true);
+        Assert.Equal(0, PlayerPrefs.GetInt("CompassMode"));
     }
 
     [Fact]

@@ -185,13 +185,13 @@ namespace CALTADEX {
                 // finishes.
                 var seq = DOTween.Sequence().Pause();
                 seq
-                .Append(waypoint.grp.DOFade(0,0.4f)).Kill(true);
+                .Append(waypoint.grp.DOFade(0,0.4f));
                 seq
                 .Append(waypoint.grp.DOFade(1,0.4f))
-                .SetLoops(4).Kill(true);
+                .SetLoops(4);
 
                 waypoint.grp.DOFade(1,1f)
-                .SetDelay(1f).OnComplete(() => seq.Play()).Kill(true);
+                .SetDelay(1f).OnComplete(() => seq.Play());
             }else
             {
                 waypoint.grp.alpha = 1;

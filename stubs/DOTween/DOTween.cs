@@ -232,7 +232,7 @@ namespace DG.Tweening
             });
         }
 
-        public static void DOKill(this Transform target, bool complete = false)
+        public static void DOKill(this Component target, bool complete = false)
         {
             foreach (Tween t in DOTween.live.ToArray())
             {
