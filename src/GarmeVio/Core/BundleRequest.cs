@@ -122,8 +122,9 @@ namespace GarmeVio.Core
                     dependencies.Add(dependenciesArray[i], dependencyRequest);
                 }
 
-                // A shared main loader that has already finished never fires the asset-complete
-                // event again, so the handler runs directly to release the dependencies.
+                // A shared main loader that has already finished fires the asset-complete event
+                // only when an asset is loaded, perhaps before the dependencies above were added, so
+                // the handler runs directly to release them.
                 if (!isLoad && loader.IsDone)
                 {
                     LoadAssetCompleteCallback(loader);
