@@ -26,13 +26,13 @@ public class CompassWindow : UIWindowBase
 
     DG.Tweening.DOTweenAnimation lightObj;
 
-    string spirtit = string.Empty;
+    string spirits = string.Empty;
 
     ButtonEventHandler left;
     ButtonEventHandler right;
     Button tip;
 
-    CanvasGroup hintGoup;
+    CanvasGroup hintGroup;
     Toggle gyrotoggle;
     Toggle btntoggle;
     ToggleGroup togglegroup;
@@ -50,7 +50,7 @@ public class CompassWindow : UIWindowBase
         pointer = this.GetUIComponent<Image>("Pointer");
         panel = GetUIObject("Panel");
 
-        hintGoup = this.GetUIComponent<CanvasGroup>("Hint");
+        hintGroup = this.GetUIComponent<CanvasGroup>("Hint");
 
         left = this.GetUIComponent<ButtonEventHandler>("Left");
         right = this.GetUIComponent<ButtonEventHandler>("Right");
@@ -87,7 +87,7 @@ public class CompassWindow : UIWindowBase
         if (PlayerPrefs.HasKey("CompassMode"))
         {
             int mode = PlayerPrefs.GetInt("CompassMode");
-            canUseGyro = (0 == mode) ? true : false;
+            canUseGyro = 0 == mode;
         }
         else
         {
@@ -112,7 +112,7 @@ public class CompassWindow : UIWindowBase
             btntoggle.isOn = true;
         }
         showHint = false;
-        hintGoup.alpha = 0;
+        hintGroup.alpha = 0;
 
         if (!PlayerPrefs.HasKey("CompassTip"))
         {
@@ -131,7 +131,7 @@ public class CompassWindow : UIWindowBase
             // The parameter's digits choose which of the three charms may appear; for example 13
             // shows charms 1 and 3.
             var paramIndex = ResourceModule.engine.Param.GetParameterInt(UIAsset.paramJson);
-            spirtit = paramIndex.ToString();
+            spirits = paramIndex.ToString();
         }
         // The target must lie within 50 degrees of the current heading; for example cur 340 gives
         // up 30 and down 290.
@@ -140,7 +140,7 @@ public class CompassWindow : UIWindowBase
         float down = cur - 50;
         down = (down < 0) ? 360 + down : down;
 
-        radians = UnityEngine.Random.Range(down, (up < down) ? up + 360 : up) % 360;
+        targetAngle = UnityEngine.Random.Range(down, (up < down) ? up + 360 : up) % 360;
 
        
 
@@ -186,7 +186,7 @@ public class CompassWindow : UIWindowBase
         left.OnPointerUpEvent += OnPointerUpLeft;
         right.OnPointerUpEvent += OnPointerUpRight;
 
-        gyrotoggle.onValueChanged.AddListener(OnDrapDownChange);
+        gyrotoggle.onValueChanged.AddListener(OnGyroToggleChange);
     }
 
    
@@ -218,14 +218,14 @@ public class CompassWindow : UIWindowBase
         right.OnPointerDownEvent -= OnPointerDownRight;
         left.OnPointerUpEvent -= OnPointerUpLeft;
         right.OnPointerUpEvent -= OnPointerUpRight;
-        gyrotoggle.onValueChanged.RemoveListener(OnDrapDownChange);
+        gyrotoggle.onValueChanged.RemoveListener(OnGyroToggleChange);
     }
 
     /// <summary>
     /// Runs when the gyro toggle changes; turning it off means button mode, and the choice is saved
     /// for the next open.
     /// </summary>
-    private void OnDrapDownChange(bool isOn)
+    private void OnGyroToggleChange(bool isOn)
     {
         if (isOn)
         {
@@ -299,7 +299,7 @@ public class CompassWindow : UIWindowBase
             curAngle = cur;
             if (showHint)
             {
-                hintGoup.DOFade(0, 1.5f);
+                hintGroup.DOFade(0, 1.5f);
                 showHint = false;
             }
         }
@@ -313,20 +313,20 @@ public class CompassWindow : UIWindowBase
             if (!showHint)
             {
                 showHint = true;
-                hintGoup.DOFade(1, 1.5f);
+                hintGroup.DOFade(1, 1.5f);
             }
         }
 
         // The spirit is found within 5 degrees of the target; the second test covers the seam, for
         // example cur 2 and target 358.
-        if (Mathf.Abs(cur - radians) < 5 || Mathf.Abs(cur + 360 - radians) < 5 )
+        if (Mathf.Abs(cur - targetAngle) < 5 || Mathf.Abs(cur + 360 - targetAngle) < 5 )
         {
             // isEnd stops Update from calling ShowSpirit again on later frames.
             isEnd = true;
             ShowSpirit();
             if (showHint)
             {
-                hintGoup.DOFade(0, 1.5f);
+                hintGroup.DOFade(0, 1.5f);
                 showHint = false;
             }
 
@@ -354,7 +354,7 @@ public class CompassWindow : UIWindowBase
         clickRight = false;
     }
 
-    private float radians;
+    private float targetAngle;
 
     private float tempTrueHeading;
 
@@ -394,7 +394,7 @@ public class CompassWindow : UIWindowBase
         panel.SetActive(true);
         TiltDown td = null;
         // Uses Contains on the digit string, so one parameter can show several charms.
-        if (spirtit.Contains(1.ToString()))
+        if (spirits.Contains("1"))
         {
             spirit1.gameObject.SetActive(true);
             td = sp1Tween.GetComponent<TiltDown>();
@@ -404,7 +404,7 @@ public class CompassWindow : UIWindowBase
         sp1Tween.DOPlay();
         }
         
-        if (spirtit.Contains(2.ToString()))
+        if (spirits.Contains("2"))
         {
             spirit2.gameObject.SetActive(true);
             td = sp2Tween.GetComponent<TiltDown>();
@@ -413,7 +413,7 @@ public class CompassWindow : UIWindowBase
         sp2Tween.DOPlay();
         }
         
-        if (spirtit.Contains(3.ToString()))
+        if (spirits.Contains("3"))
         {
             spirit3.gameObject.SetActive(true);
             td = sp3Tween.GetComponent<TiltDown>();
