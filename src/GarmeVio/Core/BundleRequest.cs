@@ -105,7 +105,7 @@ namespace GarmeVio.Core
                     if (resourceManager.AllLoader.ContainsKey(dependenciesArray[i] + option.ToString()))
                     {
                         dependencyRequest = resourceManager.AllLoader[dependenciesArray[i] + option.ToString()];
-                        dependencyRequest.completeCallback += DependonciesCompleteCallback;
+                        dependencyRequest.completeCallback += DependenciesCompleteCallback;
                         dependencyRequest.errorCallback += ErrorCallback;
                         dependencyRequest.Retain();
                     }
@@ -114,7 +114,7 @@ namespace GarmeVio.Core
                         string dependenciesUrl = GetDownloadUrl(resourceManager, dependenciesArray[i], option);
 
                         dependencyRequest = new WWWLoader();
-                        dependencyRequest.Init(dependenciesUrl, DependonciesCompleteCallback, ErrorCallback);
+                        dependencyRequest.Init(dependenciesUrl, DependenciesCompleteCallback, ErrorCallback);
                         dependencyRequest.Load();
                         resourceManager.AllLoader.Add(dependenciesArray[i] + option.ToString(), dependencyRequest);
                     }
@@ -178,10 +178,10 @@ namespace GarmeVio.Core
         /// 请求依赖资源完成
         /// </summary>
         /// <param name="loader"></param>
-        private void DependonciesCompleteCallback(ILoader loader)
+        private void DependenciesCompleteCallback(ILoader loader)
         {
             completeNum++;
-            loader.completeCallback -= DependonciesCompleteCallback;
+            loader.completeCallback -= DependenciesCompleteCallback;
             loader.errorCallback -= ErrorCallback;
             // With three dependencies, the main bundle starts loading on the third completion;
             // dependency load order does not matter.
