@@ -353,18 +353,18 @@ namespace GarmeVio.Core
         bool AssetBundleCheck(string assetBundleName)
         {
             string[] assetBundles = Manifest.GetAllAssetBundles();
-            bool hasBundel = false;
+            bool hasBundle = false;
 
             for (int i = 0; i < assetBundles.Length; i++)
             {
                 if (assetBundles[i].Equals(assetBundleName))
                 {
-                    hasBundel = true;
+                    hasBundle = true;
                     break;
                 }
             }
 
-            return hasBundel;
+            return hasBundle;
         }
 
         IEnumerator DoUpdataFromOption(RequestOption option, string outPath)
