@@ -160,7 +160,7 @@ namespace GarmeVio.Core
                 throw new Exception("You must initialize procedure first.");
             }
 
-            return (ProcedureBase)procedureFsm.GetState<T>();
+            return procedureFsm.GetState<T>();
         }
 
         /// <summary>

@@ -56,8 +56,7 @@ namespace GarmeVio.Core
             {
                 loader.LoadAsset((mLoader) =>
                 {
-                    UnityEngine.Object asset = mLoader.Asset;
-                    utageAssetBundleManifest = asset as UnityEngine.AssetBundleManifest;
+                    utageAssetBundleManifest = mLoader.Asset as UnityEngine.AssetBundleManifest;
                 });
             }, (loader, error) =>
             {
@@ -252,8 +251,7 @@ namespace GarmeVio.Core
             {
                 loader.LoadAsset((mLoader) =>
                 {
-                    UnityEngine.Object asset = mLoader.Asset;
-                    Manifest = asset as UnityEngine.AssetBundleManifest;
+                    Manifest = mLoader.Asset as UnityEngine.AssetBundleManifest;
                 });
             }, (loader, error) =>
             {
